@@ -93,9 +93,8 @@ namespace SerialTrafficControl
 
         private void AddOrUpdateMarker(string id)
         {
-            // Labels are sent only when the peer announced protocol 1 exactly. Removals go out for
-            // any protocol of 1 or higher.
-            if (ProtocolId is not 1)
+            // Labels, like their removals, are sent when the peer announced protocol 1 or higher.
+            if (ProtocolId is not >= 1)
             {
                 return;
             }
@@ -139,7 +138,7 @@ namespace SerialTrafficControl
                     markers.Add(id, (++lastMarkerId, KeyValueObject.Observe(key, value =>
                     {
                         AddOrUpdateMarker(id);
-                    }, true)));
+                    }, false)));
                 }
                 AddOrUpdateMarker(id);
             }
@@ -268,7 +267,7 @@ namespace SerialTrafficControl
                 { "text", KeyValue.Runtime.Value.String(text) },
             };
             // Writing the key fires the marker observer, which echoes the label back to the peer
-            // when protocol is 1.
+            // when protocol is 1 or later.
             KeyValueObject[markerText + marker.Key] = KeyValue.Runtime.Value.Dictionary(value);
         }
 

@@ -28,6 +28,9 @@ internal class SerialServer : BaseServer
 
     protected override void SendRawCommand(char v, string parameter)
     {
+        var cmd = $"{v}{parameter}";
+        Logger.Debug("WRITE: {cmd:l}", cmd);
+        connection?.WriteLine(cmd);
     }
 
     private async Task ReadAsync(CancellationToken ct)

@@ -9,11 +9,9 @@ using GalaSoft.MvvmLight.Messaging;
 using HarmonyLib;
 using JetBrains.Annotations;
 using Railloader;
-using TrafficControl;
 using UI;
 using UI.Builder;
 using UI.Console;
-using UI.Menu;
 using UnityEngine;
 using Track;
 
