@@ -88,6 +88,7 @@ public class SerialTests : IDisposable
             process.Kill();
             process.WaitForExit();
         }
+        File.Delete(Port);
         Directory.Delete(folder, true);
     }
 }
