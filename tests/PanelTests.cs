@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using KeyValue.Runtime;
 using SerialTrafficControl;
 using UI.Console;
@@ -11,7 +12,7 @@ namespace Tests;
 
 public class PanelTests : IDisposable
 {
-    private static readonly int LampCount = Constants.GameToInterface.Values.Count(v => v.Item2 != 'C')
+    internal static readonly int LampCount = Constants.GameToInterface.Values.Count(v => v.Item2 != 'C')
         + Constants.GameToInterface.Values.Count(v => v.Item2 == 'T');
 
     private readonly World world = new();
@@ -42,20 +43,21 @@ public class PanelTests : IDisposable
     {
         Assert.Equal("TCP started.", GameConsole.Execute($"/stc-tcp {port}"));
         using var panel = new Panel(port);
-        world.State["block-sy-db"] = Value.Int(1);
+        panel.Send("S011");
+        Assert.True(SpinWait.SpinUntil(() => world.State["knob-8"].IntValue == 1, 5000));
         panel.Send("G2");
 
         var lines = ReadFullState(panel);
         Assert.Equal(LampCount, lines.Count);
         Assert.Equal("T010", lines[0]);
-        Assert.Contains("B6F1", lines);
+        Assert.Contains("S011", lines);
 
         world.State["direction-an-e"] = Value.Int(2);
         Assert.Equal("T012", panel.Read());
 
-        panel.Send("S011");
-        Assert.Equal("S011", panel.Read());
-        Assert.Equal(1, world.State["knob-8"].IntValue);
+        panel.Send("S010");
+        Assert.Equal("S010", panel.Read());
+        Assert.Equal(0, world.State["knob-8"].IntValue);
     }
 
     [Fact]
@@ -64,8 +66,8 @@ public class PanelTests : IDisposable
         using var panel = Connect();
         ReadFullState(panel);
         panel.Send("G2");
-        world.State["direction-an-e"] = Value.Int(2);
-        Assert.Equal("T012", panel.Read());
+        panel.Send("S011");
+        Assert.Equal("S011", panel.Read());
     }
 
     [Fact]

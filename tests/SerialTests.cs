@@ -72,10 +72,17 @@ public class SerialTests : IDisposable
         Answers($"/stc-serial {Port} abc", "Invalid bitrate 'abc'");
         Answers($"/stc-serial {Port} 9600", "Serial started");
 
-        socat.StandardInput.WriteLine("G1");
-        Assert.Equal("T010", ReadUntil(socat, _ => true));
         host.StandardInput.WriteLine("label a 1 2 Yard");
-        Assert.Equal((1, 1f, 2f, "Yard"), World.DecodeLabel(ReadUntil(socat, line => line.StartsWith("L"))));
+        Answers("show", "marker-a = {x: 1, y: 2, text: Yard}");
+        socat.StandardInput.WriteLine("G1");
+        var lines = 0;
+        var label = ReadUntil(socat, line =>
+        {
+            lines++;
+            return line.StartsWith("L");
+        });
+        Assert.Equal(PanelTests.LampCount + 1, lines);
+        Assert.Equal((1, 1f, 2f, "Yard"), World.DecodeLabel(label));
 
         socat.StandardInput.WriteLine("S011");
         Assert.Equal("S011", ReadUntil(socat, line => line.StartsWith("S01")));
