@@ -33,7 +33,7 @@ namespace KeyValue.Runtime
         public string? StringValue => value as string;
         public Dictionary<string, Value>? DictionaryValue => value as Dictionary<string, Value>;
 
-        public int IntValueOrDefault(int defaultValue = 0) => IsNull ? defaultValue : IntValue;
+        public int IntValueOrDefault() => IntValue;
 
         public override string ToString() => value switch
         {
