@@ -252,9 +252,8 @@ namespace SerialTrafficControl
             buffer.Seek(0, SeekOrigin.Begin);
             var markerId = bufferReader.ReadInt32();
             var marker = markers.FirstOrDefault(p => p.Value.Item1 == markerId);
-            // The default pair has id 0, which a real marker never has, so an unknown id leads to
-            // this return.
-            if (marker.Value.Item1 != markerId)
+            // An unknown id, 0 included, finds only the default pair, whose key is null.
+            if (marker.Key == null)
             {
                 return;
             }

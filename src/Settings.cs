@@ -14,6 +14,6 @@ internal class Settings
     /// <summary>
     /// Default used when no settings are saved; the settings tab can override it.
     /// </summary>
-    public int SerialBaudrate { get; set; } = 96000;
+    public int SerialBaudrate { get; set; } = 9600;
     public int TCPPort { get; set; } = 5000;
 }

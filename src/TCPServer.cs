@@ -34,7 +34,7 @@ namespace SerialTrafficControl
                     ProtocolId = null;
                     // The next accept only happens after the inner loop ends, so one client is
                     // served at a time.
-                    var c = await server.AcceptTcpClientAsync();
+                    using var c = await server.AcceptTcpClientAsync();
                     Logger.Information("Client connected");
                     var sr = new StreamReader(c.GetStream());
                     writer = new StreamWriter(c.GetStream());

@@ -45,6 +45,7 @@ public class PluginTests : IDisposable
         Assert.Equal(["dropdown 'Auto-Start Type'", "section 'Options'", "dropdown 'Port-Name'", "input 'Baudrate'", "button 'Start Server'"],
             controls.ConvertAll(c => $"{c.Kind} '{c.Label}'"));
         Assert.True(controls[4].Disabled);
+        Assert.Equal("input 'Baudrate' = 9600", controls[3].ToString());
         Assert.False(controls[3].Type("96x"));
         Assert.True(controls[3].Type("9600"));
 
