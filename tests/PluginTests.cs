@@ -47,7 +47,7 @@ public class PluginTests : IDisposable
         Assert.True(controls[4].Disabled);
         Assert.Equal("input 'Baudrate' = 9600", controls[3].ToString());
         Assert.False(controls[3].Type("96x"));
-        Assert.True(controls[3].Type("9600"));
+        Assert.True(controls[3].Type("19200"));
 
         tab.Controls[0].Pick(2);
         controls = tab.Controls;
@@ -59,6 +59,6 @@ public class PluginTests : IDisposable
         world.Plugin.ModTabDidClose();
         world.Plugin.Server!.Dispose();
         var settings = world.LoadPlugin().Settings;
-        Assert.Equal((Settings.StartModes.TCP, port, 9600), (settings.StartMode, settings.TCPPort, settings.SerialBaudrate));
+        Assert.Equal((Settings.StartModes.TCP, port, 19200), (settings.StartMode, settings.TCPPort, settings.SerialBaudrate));
     }
 }
