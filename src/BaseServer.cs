@@ -38,8 +38,8 @@ namespace SerialTrafficControl
         private int lastMarkerId = 0;
         private const string markerText = "marker-";
 
-        abstract protected void SendCommand(char v, string target, int parameter);
-        abstract protected void SendRawCommand(char v, string parameter);
+        abstract protected void SendCommand(char commandType, string target, int parameter);
+        abstract protected void SendRawCommand(char commandType, string parameter);
 
         protected BaseServer()
         {

@@ -26,9 +26,9 @@ internal class SerialServer : BaseServer
         this.ReadAsync(this.CancellationToken);
     }
 
-    protected override void SendRawCommand(char v, string parameter)
+    protected override void SendRawCommand(char commandType, string parameter)
     {
-        var cmd = $"{v}{parameter}";
+        var cmd = $"{commandType}{parameter}";
         Logger.Debug("WRITE: {cmd:l}", cmd);
         connection?.WriteLine(cmd);
     }
@@ -63,10 +63,10 @@ internal class SerialServer : BaseServer
 
 
 
-    protected override void SendCommand(char v, string target, int parameter)
+    protected override void SendCommand(char commandType, string target, int parameter)
     {
         // Example: SendCommand('T', "05", 2) writes "T052" followed by the port's newline.
-        var cmd = $"{v}{target}{parameter}";
+        var cmd = $"{commandType}{target}{parameter}";
         Logger.Debug("WRITE: {cmd:l}", cmd);
         connection?.WriteLine(cmd);
 

@@ -66,27 +66,27 @@ namespace SerialTrafficControl
             }
         }
 
-        protected override void SendCommand(char v, string target, int parameter)
+        protected override void SendCommand(char commandType, string target, int parameter)
         {
             // Commands are dropped silently while no client is connected or no protocol is set.
             if (writer == null || ProtocolId == null)
             {
                 return;
             }
-            Logger.Debug("SEND: {Command}", $"{v}{target}{parameter}");
-            writer.WriteLine($"{v}{target}{parameter}");
+            Logger.Debug("SEND: {Command}", $"{commandType}{target}{parameter}");
+            writer.WriteLine($"{commandType}{target}{parameter}");
             // StreamWriter buffers, so each command is flushed to go out at once.
             writer.Flush();
         }
 
-        protected override void SendRawCommand(char v, string parameter)
+        protected override void SendRawCommand(char commandType, string parameter)
         {
             if (writer == null || ProtocolId == null)
             {
                 return;
             }
-            Logger.Debug("SEND: {Command}", $"{v}{parameter}");
-            writer.WriteLine($"{v}{parameter}");
+            Logger.Debug("SEND: {Command}", $"{commandType}{parameter}");
+            writer.WriteLine($"{commandType}{parameter}");
             writer.Flush();
         }
 
