@@ -52,7 +52,7 @@ namespace SerialTrafficControl
 
             // Only entries whose type is not 'C' are observed, because those are state the game
             // reports. 'C' entries are input only.
-            foreach (var pair in Constants.GameToInterface.Where(t => t.Value.Item2 != 'C'))
+            foreach (var pair in Constants.GameToInterface.Where(t => t.Value.Item2 != Constants.CodifyCommand))
             {
                 // Indicating interactions
                 var key = GetLampKey(pair.Value.Item2, pair.Key);
@@ -63,12 +63,12 @@ namespace SerialTrafficControl
 
                 // A 'T' entry also carries block occupancy, which is sent as a separate 'B'
                 // command under the same target id.
-                if (pair.Value.Item2 == 'T')
+                if (pair.Value.Item2 == Constants.SignalIndicator)
                 {
-                    key = GetLampKey('B', pair.Key);
+                    key = GetLampKey(Constants.BlockIndicator, pair.Key);
                     disposables.Add(KeyValueObject.Observe(key, val =>
                     {
-                        SendCommand('B', pair.Value.Item1, val.IntValueOrDefault());
+                        SendCommand(Constants.BlockIndicator, pair.Value.Item1, val.IntValueOrDefault());
                     }));
                 }
             }
@@ -117,7 +117,7 @@ namespace SerialTrafficControl
             bufferWriter.Write(y);
             bufferWriter.Write(text);
             bufferWriter.Flush();
-            SendRawCommand('L', Convert.ToBase64String(buffer.ToArray()));
+            SendRawCommand(Constants.LabelCommand, Convert.ToBase64String(buffer.ToArray()));
         }
 
         private void OnKeyChanged(string key, KeyChange change)
@@ -163,7 +163,7 @@ namespace SerialTrafficControl
                 Logger.Warning("Received empty line from serial connection");
                 return;
             }
-            if (line[0] == 'G')
+            if (line[0] == Constants.GetStateCommand)
             {
                 // "G" is followed by a hexadecimal protocol number. For example, "G2" gives 2. A
                 // line that is not hex throws here.
@@ -196,7 +196,7 @@ namespace SerialTrafficControl
             // Parse command string
             var cmd = line[0];
 
-            if (cmd == 'L')
+            if (cmd == Constants.LabelCommand)
             {
                 ProcessLabelCommand(line);
                 return;
@@ -222,7 +222,7 @@ namespace SerialTrafficControl
 
             switch (cmd)
             {
-                case 'C':
+                case Constants.CodifyCommand:
                     // A button press is applied only when the parameter is 1. Any other value is
                     // ignored.
                     if (parameter == 1)
@@ -231,8 +231,8 @@ namespace SerialTrafficControl
                         StateManager.ApplyLocal(new PropertyChange(KeyValueObject.RegisteredId, CTCKeys.Button(key), eventValue));
                     }
                     break;
-                case 'P':
-                case 'S':
+                case Constants.PointKnob:
+                case Constants.SignalKnob:
                     var value = new IntPropertyValue(parameter);
                     StateManager.ApplyLocal(new PropertyChange(KeyValueObject.RegisteredId, CTCKeys.Knob(key), value));
                     break;
@@ -272,11 +272,11 @@ namespace SerialTrafficControl
 
         static private string GetLampKey(char commandType, string targetId) => commandType switch
         {
-            'S' => CTCKeys.Knob(targetId),
-            'P' => CTCKeys.Knob(targetId),
-            'B' => CTCKeys.BlockOccupancy(targetId),
-            'T' => CTCKeys.InterlockingDirection(targetId),
-            'Q' => CTCKeys.SwitchPosition(targetId),
+            Constants.SignalKnob => CTCKeys.Knob(targetId),
+            Constants.PointKnob => CTCKeys.Knob(targetId),
+            Constants.BlockIndicator => CTCKeys.BlockOccupancy(targetId),
+            Constants.SignalIndicator => CTCKeys.InterlockingDirection(targetId),
+            Constants.PointIndicator => CTCKeys.SwitchPosition(targetId),
             _ => throw new ArgumentException($"Unknown command type '{commandType}'"),
         };
 
@@ -285,16 +285,16 @@ namespace SerialTrafficControl
             // The cooldown is set before sending, so requests arriving during the send are
             // discarded.
             fullStateCooldown = UnityEngine.Time.realtimeSinceStartup + 1f;
-            foreach (var pair in Constants.GameToInterface.Where(c => c.Value.Item2 != 'C'))
+            foreach (var pair in Constants.GameToInterface.Where(c => c.Value.Item2 != Constants.CodifyCommand))
             {
                 char commandType = pair.Value.Item2;
                 var lampName = GetLampKey(commandType, pair.Key);
                 SendCommand(commandType, pair.Value.Item1, KeyValueObject.Get(lampName).IntValue);
 
-                if (commandType == 'T')
+                if (commandType == Constants.SignalIndicator)
                 {
-                    lampName = GetLampKey('B', pair.Key);
-                    SendCommand('B', pair.Value.Item1, KeyValueObject.Get(lampName).IntValue);
+                    lampName = GetLampKey(Constants.BlockIndicator, pair.Key);
+                    SendCommand(Constants.BlockIndicator, pair.Value.Item1, KeyValueObject.Get(lampName).IntValue);
                 }
             }
             if (ProtocolId >= 1)
@@ -306,7 +306,7 @@ namespace SerialTrafficControl
             {
                 // Under protocol 2 and later, this tells the peer that the full state has been
                 // sent.
-                SendCommand('G', "00", 2);
+                SendCommand(Constants.GetStateCommand, "00", 2);
 
             }
         }
