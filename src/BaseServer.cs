@@ -36,7 +36,7 @@ namespace SerialTrafficControl
 
         private float fullStateCooldown;
         private int lastMarkerId = 0;
-        private const string markerText = "marker-";
+        private const string markerKeyPrefix = "marker-";
 
         abstract protected void SendCommand(char commandType, string target, int parameter);
         abstract protected void SendRawCommand(char commandType, string parameter);
@@ -98,8 +98,8 @@ namespace SerialTrafficControl
             {
                 return;
             }
-            var signText = KeyValueObject[markerText + id].DictionaryValue;
-            SendLabelCommand(markers[id].Item1, signText["x"].FloatValue, signText["y"].FloatValue, signText["text"].StringValue);
+            var label = KeyValueObject[markerKeyPrefix + id].DictionaryValue;
+            SendLabelCommand(markers[id].Item1, label["x"].FloatValue, label["y"].FloatValue, label["text"].StringValue);
         }
 
         /// <summary>
@@ -122,12 +122,12 @@ namespace SerialTrafficControl
 
         private void OnKeyChanged(string key, KeyChange change)
         {
-            if (!key.StartsWith(markerText))
+            if (!key.StartsWith(markerKeyPrefix))
             {
                 return;
             }
             // Given the key "marker-abc", the id is "abc".
-            var id = key.Substring(markerText.Length);
+            var id = key.Substring(markerKeyPrefix.Length);
             if (change is KeyChange.Add)
             {
                 // A repeated add reuses the existing id and observer, so the label is only resent.
@@ -267,7 +267,7 @@ namespace SerialTrafficControl
             };
             // Writing the key fires the marker observer, which echoes the label back to the peer
             // when protocol is 1 or later.
-            KeyValueObject[markerText + marker.Key] = KeyValue.Runtime.Value.Dictionary(value);
+            KeyValueObject[markerKeyPrefix + marker.Key] = KeyValue.Runtime.Value.Dictionary(value);
         }
 
         static private string GetLampKey(char commandType, string targetId) => commandType switch
