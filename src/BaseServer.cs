@@ -227,14 +227,12 @@ namespace SerialTrafficControl
                     // ignored.
                     if (parameter == 1)
                     {
-                        var eventValue = new BoolPropertyValue(true);
-                        StateManager.ApplyLocal(new PropertyChange(KeyValueObject.RegisteredId, CTCKeys.Button(key), eventValue));
+                        StateManager.ApplyLocal(new PropertyChange(KeyValueObject.RegisteredId, CTCKeys.Button(key), new BoolPropertyValue(true)));
                     }
                     break;
                 case Constants.PointKnob:
                 case Constants.SignalKnob:
-                    var value = new IntPropertyValue(parameter);
-                    StateManager.ApplyLocal(new PropertyChange(KeyValueObject.RegisteredId, CTCKeys.Knob(key), value));
+                    StateManager.ApplyLocal(new PropertyChange(KeyValueObject.RegisteredId, CTCKeys.Knob(key), new IntPropertyValue(parameter)));
                     break;
                 default:
                     break;
